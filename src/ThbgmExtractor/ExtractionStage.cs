@@ -1,0 +1,8 @@
+namespace Selraren.Applications.ThbgmExtractor {
+  public enum ExtractionStage {
+    NotStarted,
+    Extracting,
+    Encoding,
+    Finished,
+  }
+}

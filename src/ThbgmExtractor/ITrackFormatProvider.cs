@@ -1,0 +1,9 @@
+using Selraren.Formats.Thbgm;
+
+namespace Selraren.Applications.ThbgmExtractor {
+  public interface ITrackFormatProvider {
+    TrackFormatInfo FormatPrivider {
+      get;
+    }
+  }
+}

@@ -1,0 +1,6 @@
+namespace Selraren.Applications.ThbgmExtractor {
+  public enum TagFormat {
+    WavRiffInfoOnly,
+    WavRiffInfoWithID3,
+  }
+}
