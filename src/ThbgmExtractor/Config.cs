@@ -328,7 +328,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       #endregion
 
       #region "fields (public static)"
-      public static EffectLengthBasis EffectLengthBasis = EffectLengthBasis.ByEffectLengthOrLoopCount;
+      public static EffectLengthBasis EffectLengthBasis = EffectLengthBasis.TimesToRepeat;
       public static FadingCurveType FadingCurveType = FadingCurveType.Asymmetric;
       public static double FadingCurveCoefficient = 1;
       public static int TimesToRepeat = 2;

@@ -8,7 +8,7 @@ using TagLib;
 
 using Selraren.Formats.Thbgm;
 
-using Selraren.Applications.ThbgmExtractor.Config;
+using static Selraren.Applications.ThbgmExtractor.Config;
 
 namespace Selraren.Applications.ThbgmExtractor {
   public partial class TrackTag : Tag, INotifyPropertyChanged {

@@ -194,7 +194,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       var trackAndTag = new Dictionary<Track, TrackTag>(1) { {track, tag} };
 
       config.SetTracksAndTags(trackAndTag,
-                              alsoApplyTrackInfoChange:true);
+                              clone:true);
 
       return true; // success
     }
@@ -317,7 +317,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
 
       config.SetTracksAndTags(tracksAndTags,
-                              alsoApplyTrackInfoChange:true);
+                              clone:true);
 
       return true;
     }

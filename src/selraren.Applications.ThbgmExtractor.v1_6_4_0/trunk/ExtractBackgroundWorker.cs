@@ -226,7 +226,7 @@ namespace Selraren.Applications.ThbgmExtractor {
               using (var outputFile = outputStream) {
                 byte[] fileTag;
 
-                if (Config.EnableTagging && Config.TagFormat == TagFormat.RiffInfoList)
+                if (Config.EnableTagging && (Config.TagFormat == TagFormat.WavRiffInfoOnly || Config.TagFormat == TagFormat.WavRiffInfoWithID3))
                   fileTag = CreateRiffInfoListChunkFromTrackTag(Config.TrackTags[Track.TrackInfo]);
                 else
                   fileTag = EmptyArray<byte>.Instance;

@@ -185,11 +185,10 @@ namespace Selraren.Applications.ThbgmExtractor {
 
       #region "effect edit"
       foreach (FadingCurveType fadingCurveType in new FadingCurveType[] {
-          FadingCurveType.Empty,
-          FadingCurveType.Sin,
-          FadingCurveType.Liner,
-          FadingCurveType.QuadCurve,
-          FadingCurveType.Undefined,
+          FadingCurveType.Linear,
+          FadingCurveType.Exponential,
+          FadingCurveType.Symmetric,
+          FadingCurveType.Asymmetric,
         }) {
         toolStripMenuItemEdit_FadingCurveType.DropDownItems.Add(
           new FadingCuverTypeStripMenuItem(fadingCurveType, delegate (object sender, EventArgs e) {
@@ -1056,6 +1055,12 @@ namespace Selraren.Applications.ThbgmExtractor {
     void ExtractWithEdittingConfig()
     {
       ConfigureAndExtract(edittingExtractionConfig, false);
+    }
+
+    internal void FocusBgmSourcePath()
+    {
+      productSelector.Focus();
+      productSelector.FocusBgmSourcePath();
     }
 
     void ConfigureAndExtract(ExtractionConfig baseConfig, bool extractSingleTrack)

@@ -1,0 +1,5 @@
+namespace Selraren {
+  public static class EmptyArray<T> {
+    public static readonly T[] Instance = new T[0];
+  }
+}

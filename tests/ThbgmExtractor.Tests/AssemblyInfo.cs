@@ -1,0 +1,4 @@
+using Xunit;
+
+// WinForms (mono) はスレッドをまたいで同時に使えないので、テストは順に走らせる
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
