@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ThbgmExtractor.Tests {
   public class IniDocumentTests : IDisposable {
-    readonly LibraryTestDirectory dir = new LibraryTestDirectory();
+    readonly BgmFixture dir = new BgmFixture();
 
     public void Dispose()
     {
@@ -18,7 +18,7 @@ namespace ThbgmExtractor.Tests {
     [Fact]
     public void SaveWritesDefaultSectionFirstAndLoadsBack()
     {
-      var path = dir.Combine("config.ini");
+      var path = dir.PathOf("config.ini");
       var doc = new IniDocument(StringComparer.Ordinal);
 
       doc["Track1"]["Title"] = "a = b; c";
@@ -43,7 +43,7 @@ namespace ThbgmExtractor.Tests {
     [Fact]
     public void LoadSkipsCommentsAndGetFallsBackOnMissingKeys()
     {
-      var path = dir.Combine("encoders.conf");
+      var path = dir.PathOf("encoders.conf");
       File.WriteAllText(path, "; comment\n# comment\n  top = 1  \n[flac]\nexecutable = flac\n  ; indented comment\nnot an entry\nflags=ReadOnly, Hidden\ncount=42\n");
 
       var doc = IniDocument.Load(path);
@@ -65,7 +65,7 @@ namespace ThbgmExtractor.Tests {
     [Fact]
     public void LoadReadsShiftJis()
     {
-      var path = dir.Combine("thplay.ini");
+      var path = dir.PathOf("thplay.ini");
       var sjis = Encoding.GetEncoding("shift_jis");
       File.WriteAllBytes(path, sjis.GetBytes("[List]\r\n東方紅魔郷=C:\\ゲーム\\東方紅魔郷\\thbgm.dat\r\n"));
 

@@ -32,18 +32,18 @@ namespace ThbgmExtractor.Tests {
     [Fact]
     public void RenameUniqueMovesTheFileToAShellSafeName()
     {
-      using (var dir = new LibraryTestDirectory()) {
-        var path = dir.Combine("01 a&b.wav");
+      using (var dir = new BgmFixture()) {
+        var path = dir.PathOf("01 a&b.wav");
         File.WriteAllText(path, "data");
 
         var renamed = PathUtils.RenameUnique(path);
 
-        Assert.Equal(dir.Path, Path.GetDirectoryName(renamed));
+        Assert.Equal(dir.Directory, Path.GetDirectoryName(renamed));
         Assert.Equal(".wav", Path.GetExtension(renamed));
         Assert.False(PathUtils.ContainsShellEscapeChar(renamed));
         Assert.False(File.Exists(path));
         Assert.Equal("data", File.ReadAllText(renamed));
-        Assert.Equal(dir.Combine("x.flac"), PathUtils.ChangeFileName(renamed, "x.flac"));
+        Assert.Equal(dir.PathOf("x.flac"), PathUtils.ChangeFileName(renamed, "x.flac"));
       }
     }
   }

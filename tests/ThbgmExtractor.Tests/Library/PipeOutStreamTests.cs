@@ -12,8 +12,8 @@ namespace ThbgmExtractor.Tests {
     [Fact]
     public void WritesIntoAShellCommandThatExpandsVariables()
     {
-      using (var dir = new LibraryTestDirectory()) {
-        var output = dir.Combine("out 'x' $y.bin");
+      using (var dir = new BgmFixture()) {
+        var output = dir.PathOf("out 'x' $y.bin");
         var startInfo = Shell.CreateProcessStartInfo("cat", "> \"$PIPE_TEST_OUTPUT\"");
         startInfo.EnvironmentVariables["PIPE_TEST_OUTPUT"] = output;
         var data = Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray(); // more than a pipe's buffer

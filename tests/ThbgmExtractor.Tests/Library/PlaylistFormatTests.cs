@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ThbgmExtractor.Tests {
   public class PlaylistFormatTests : IDisposable {
-    readonly LibraryTestDirectory dir = new LibraryTestDirectory();
+    readonly BgmFixture dir = new BgmFixture();
 
     public void Dispose()
     {
@@ -21,14 +21,14 @@ namespace ThbgmExtractor.Tests {
         new PlaylistEntry(new Uri("./01 a.wav", UriKind.Relative)) {
           Title = "A", TrackNumber = 1, AlbumTitle = "Album", Duration = TimeSpan.FromSeconds(61.6),
         },
-        new PlaylistEntry(new Uri(dir.Combine("sub/b c.wav"))) { Title = "B", TrackNumber = 2 },
+        new PlaylistEntry(new Uri(dir.PathOf("sub/b c.wav"))) { Title = "B", TrackNumber = 2 },
         new PlaylistEntry(new Uri("file:///elsewhere/c.wav")) { Title = "C", TrackNumber = 3 },
       };
       var playlist = new Playlist(entries) {
         Title = "Title", Creator = "Creator", Generator = "Generator", CreationDate = new DateTimeOffset(2020, 1, 2, 3, 4, 5, TimeSpan.Zero),
       };
       var format = PlaylistFormat.Formats.Single(f => f.Name == formatName);
-      var path = dir.Combine("list" + format.DefaultExtension);
+      var path = dir.PathOf("list" + format.DefaultExtension);
 
       playlist.Save(path, format);
 

@@ -7,7 +7,7 @@ using Selraren.Formats.Thbgm;
 
 namespace ThbgmExtractor.Tests {
   /// <summary>一時ディレクトリに小さな BGM ファイルとタイトルファイルを作る</summary>
-  public sealed class BgmFixture : IDisposable {
+  public class BgmFixture : IDisposable {
     public const int Padding = 8;
 
     public string Directory { get; private set; }
