@@ -82,6 +82,7 @@ namespace Selraren.Applications.ThbgmExtractor {
           else
             File.Delete(InputFilePath);
         }
+        if (renamedFile && File.Exists(originalInputFilePath)) File.Move(originalInputFilePath, InputFilePath);
       }
     }
 

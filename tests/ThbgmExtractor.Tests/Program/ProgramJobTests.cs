@@ -125,20 +125,23 @@ namespace ThbgmExtractor.Tests {
     }
 
     [Theory]
-    [InlineData("FLAC", ".flac")]
-    [InlineData("FLAC (stdin)", ".flac")]
-    [InlineData("MP3 (lame, stdin)", ".mp3")]
-    public void ExtractsThroughEncoderWithItsTag(string encoderName, string extension)
+    [InlineData("FLAC", ".flac", false)]
+    [InlineData("FLAC", ".flac", true)]
+    [InlineData("FLAC (stdin)", ".flac", false)]
+    [InlineData("MP3 (lame, stdin)", ".mp3", false)]
+    public void ExtractsThroughEncoderWithItsTag(string encoderName, string extension, bool keepWav)
     {
       var baseConfig = NewConfig();
       baseConfig.EncoderConfig = Program.EncoderConfigs.Single(c => c.Name == encoderName);
+      baseConfig.SaveSourceAfterEncode = keepWav;
       Extract(baseConfig);
 
       using (var file = TagLib.File.Create(OutputOf("1. One" + extension))) {
         Assert.Equal("One", file.Tag.Title);
         Assert.True(file.Properties.Duration > TimeSpan.FromSeconds(10));
       }
-      Assert.False(File.Exists(OutputOf("1. One.wav")));
+      // 残した WAV は元の名前に戻る
+      Assert.Equal(keepWav ? new[] { OutputOf("1. One.wav") } : new string[0], Directory.GetFiles(OutputOf(""), "*.wav"));
     }
 
     [Fact]
