@@ -60,7 +60,15 @@ namespace Selraren.IO {
       if (process == null)
         throw new ObjectDisposedException(GetType().FullName);
 
-      input.Write(buffer, offset, count);
+      try {
+        input.Write(buffer, offset, count);
+      }
+      catch (IOException) {
+        // a process that has ended read all that it wanted (an encoder stops at the end of the data chunk): the rest is dropped;
+        // its exit may be seen a moment after its pipe closes
+        if (!process.WaitForExit(1000))
+          throw;
+      }
     }
 
     public override void Flush()

@@ -28,6 +28,15 @@ namespace ThbgmExtractor.Tests {
     }
 
     [Fact]
+    public void DropsWhatAnEndedProcessNoLongerReads()
+    {
+      var data = new byte[200000]; // more than a pipe holds: the write outlives the process
+
+      using (var stream = new PipeOutStream(Shell.CreateProcessStartInfo("head", "-c 4 > /dev/null"), null, null))
+        stream.Write(data, 0, data.Length);
+    }
+
+    [Fact]
     public void DisposeWaitsForTheOutputHandler()
     {
       var lines = new List<string>();
