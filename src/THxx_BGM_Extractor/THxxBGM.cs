@@ -30,7 +30,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         var product = ThbgmExtractor.Products.FirstOrDefault(p => p.THxxBGMProductGuid == guid);
 
         if (product == null)
-          return;
+          continue;
 
         if (Selraren.Formats.Thbgm.ProductInfo.FindMatchedProduct(Path.Combine(node_item.GetSingleNodeValueOf("BgmPath/text()"),
                                                                            Path.GetFileName(product.DefaultBgmSourcePath)),

@@ -31,6 +31,10 @@ namespace Selraren.Applications.ThbgmExtractor {
     public void SetTrackTags(IEnumerable<TrackTag> trackTags)
     {
       BeginUpdate();
+
+      foreach (TrackTagListViewItem item in Items)
+        item.TrackTag.PropertyChanged -= item.TrackTag_PropertyChanged;
+
       Items.Clear();
 
       foreach (var trackTag in trackTags) {
@@ -234,7 +238,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
     }
 
-    private void TrackTag_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    internal void TrackTag_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       if (sender != trackTag)
         return;

@@ -588,7 +588,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         tracks.Add(track);
       }
 
-      config.tracks = tracks.AsReadOnly();
+      config.Tracks = tracks.AsReadOnly();
 
       return config;
     }
@@ -679,7 +679,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         );
       }
 
-      using (var outputStream = File.OpenWrite(file)) {
+      using (var outputStream = File.Create(file)) {
         var writerSettings = new XmlWriterSettings();
         writerSettings.Encoding = new System.Text.UTF8Encoding(false);
         writerSettings.Indent = true;

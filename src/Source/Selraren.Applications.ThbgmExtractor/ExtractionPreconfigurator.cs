@@ -54,6 +54,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         saveFileDialog.InitialDirectory = Path.GetDirectoryName(initialOutputFile);
         saveFileDialog.RestoreDirectory = true;
         saveFileDialog.AddExtension = false;
+        saveFileDialog.OverwritePrompt = false; // 拡張子を付けた名前で ConfigureSingleTrack が確かめる
 
         if (saveFileDialog.ShowDialog(mainDialog) == DialogResult.OK) {
           encoderConfig = configs[saveFileDialog.FilterIndex - 1];
@@ -199,6 +200,9 @@ namespace Selraren.Applications.ThbgmExtractor {
       var nvc = new Dictionary<Track, TrackTag>() { {track, tags} };
 
       config.SetTracksAndTags(nvc, true);
+
+      if (!CheckAndConfirmOverwriteFiles(ExtractBackgroundWorker.GetOutputFilePaths(config)))
+        return false;
 
       return true;
     }

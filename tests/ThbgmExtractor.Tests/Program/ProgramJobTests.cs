@@ -192,6 +192,7 @@ namespace ThbgmExtractor.Tests {
       var config = NewConfig();
       config.Tracks[0].Effect.SetTimesToRepeat(config.Tracks[0].TrackInfo, 3);
       config.Tracks[1].Effect.SetFadingCurve(FadingCurveType.Linear, true);
+      File.WriteAllText(dir.PathOf("x.fsx"), new string('x', 100000)); // より長い古いファイルを上書きする
       config.SaveAsTHxxBGMFadeoutSettings(dir.PathOf("x.fsx"));
 
       var loaded = ExtractionConfig.LoadFrom(dir.PathOf("x.fsx"));
@@ -202,6 +203,7 @@ namespace ThbgmExtractor.Tests {
         Assert.Equal(config.Tracks[i].Effect.FadingLength.TotalMilliseconds, loaded.Tracks[i].Effect.FadingLength.TotalMilliseconds, 1);
       }
       Assert.Equal(FadingCurveType.Linear, loaded.Tracks[1].Effect.FadingCurveType);
+      loaded.Clone().Save(dir.PathOf("loaded.ini")); // 読み込んだ設定にもタグがある
     }
 
     [Fact]
@@ -218,12 +220,27 @@ namespace ThbgmExtractor.Tests {
     public void ImportsTHxxBGMSettings()
     {
       File.WriteAllText(dir.PathOf("setting.xml"), string.Format(
-        "<THxxBGMSettings><BgmPath><Count>1</Count><Item1><Use>1</Use><Guid>{0}</Guid><BgmPath>{1}</BgmPath></Item1></BgmPath></THxxBGMSettings>",
-        Guid, dir.Directory));
+        "<THxxBGMSettings><BgmPath><Count>2</Count><Item1><Use>1</Use><Guid>{0}</Guid><BgmPath>{2}</BgmPath></Item1><Item2><Use>1</Use><Guid>{1}</Guid><BgmPath>{2}</BgmPath></Item2></BgmPath></THxxBGMSettings>",
+        System.Guid.NewGuid().ToString("B"), Guid, dir.Directory)); // 知らない作品の次の項目も読む
 
       THxxBGM.ImportTHxxBGMSettings(dir.PathOf("setting.xml"));
 
       Assert.Equal(bgm, Product.InstalledBgmSourcePath);
+    }
+
+    [Fact]
+    public void TagListShowsTagEditsAfterTheTagsAreSetAgain()
+    {
+      var config = NewConfig();
+
+      using (var list = new TrackTagListView()) {
+        list.SetTrackTags(config.TrackTags.Values);
+        list.SetTrackTags(config.TrackTags.Values); // 同じタグでもう一度 (外した項目はもう変更を受けない)
+        var item = (TrackTagListViewItem)list.Items[0];
+        item.TrackTag.Title = "Edited";
+
+        Assert.Equal("Edited", item.SubItems[1].Text);
+      }
     }
 
     [Fact]
