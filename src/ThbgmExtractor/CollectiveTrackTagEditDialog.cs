@@ -38,7 +38,7 @@ namespace Selraren.Applications.ThbgmExtractor
             }
         }
 
-        Selraren.Formats.Thbgm.TrackFormatInfo Selraren.Applications.ThbgmExtractor.ITrackFormatProvider.FormatPrivider {
+        Selraren.Formats.Thbgm.TrackFormatInfo Selraren.Applications.ThbgmExtractor.ITrackFormatProvider.FormatProvider {
             get { return this.trackFormatInfo; }
         }
 

@@ -19,7 +19,7 @@ namespace Selraren.Applications.ThbgmExtractor {
     ExtractBackgroundWorker.IExtractProgress extractProgress = null;
 
     System.Timers.Timer timerProgress;
-    int progressMarquePercent;
+    int progressMarqueePercent;
 
     public ExtendedTrackListView()
       : base()
@@ -35,7 +35,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       timerProgress.AutoReset = true;
       timerProgress.Start();
       timerProgress.Elapsed += delegate {
-        progressMarquePercent = (progressMarquePercent + 2) % 100;
+        progressMarqueePercent = (progressMarqueePercent + 2) % 100;
       };
     }
 
@@ -179,46 +179,46 @@ namespace Selraren.Applications.ThbgmExtractor {
       e.DrawBackground();
 
       var progressBarWidth = Math.Min(60, e.Bounds.Width * 6 / 10);
-      var prograssBarBounds = e.Bounds;
+      var progressBarBounds = e.Bounds;
       var percent = progress.ProgressPercent;
       var swing = double.IsNaN(percent) || double.IsInfinity(percent);
 
-      prograssBarBounds.Width = progressBarWidth;
-      prograssBarBounds.Inflate(-1, -1);
+      progressBarBounds.Width = progressBarWidth;
+      progressBarBounds.Inflate(-1, -1);
 
-      var width = prograssBarBounds.Width * 15 / 100;
+      var width = progressBarBounds.Width * 15 / 100;
 
       if (ProgressBarRenderer.IsSupported) {
-        ProgressBarRenderer.DrawHorizontalBar(e.Graphics, prograssBarBounds);
-        prograssBarBounds.Inflate(-2, -2);
+        ProgressBarRenderer.DrawHorizontalBar(e.Graphics, progressBarBounds);
+        progressBarBounds.Inflate(-2, -2);
 
         if (swing) {
-          prograssBarBounds.X += (prograssBarBounds.Width - width) * progressMarquePercent / 100;
-          prograssBarBounds.Width = width;
+          progressBarBounds.X += (progressBarBounds.Width - width) * progressMarqueePercent / 100;
+          progressBarBounds.Width = width;
         }
         else {
-          prograssBarBounds.Width = (int)(prograssBarBounds.Width * percent);
+          progressBarBounds.Width = (int)(progressBarBounds.Width * percent);
         }
 
-        ProgressBarRenderer.DrawHorizontalChunks(e.Graphics, prograssBarBounds);
+        ProgressBarRenderer.DrawHorizontalChunks(e.Graphics, progressBarBounds);
       }
       else {
         if (swing) {
-          prograssBarBounds.X += (prograssBarBounds.Width - width) * progressMarquePercent / 100;
-          prograssBarBounds.Width = width;
-          e.Graphics.FillRectangle(SystemBrushes.Highlight, prograssBarBounds);
+          progressBarBounds.X += (progressBarBounds.Width - width) * progressMarqueePercent / 100;
+          progressBarBounds.Width = width;
+          e.Graphics.FillRectangle(SystemBrushes.Highlight, progressBarBounds);
         }
         else {
-          e.Graphics.FillRectangle(SystemBrushes.Highlight, prograssBarBounds);
-          prograssBarBounds.Inflate(-1, -1);
+          e.Graphics.FillRectangle(SystemBrushes.Highlight, progressBarBounds);
+          progressBarBounds.Inflate(-1, -1);
 
-          var drawnPercentageBounds = prograssBarBounds;
-          var progressedWidth = (int)(prograssBarBounds.Width * percent);
+          var drawnPercentageBounds = progressBarBounds;
+          var progressedWidth = (int)(progressBarBounds.Width * percent);
 
-          prograssBarBounds.X += progressedWidth;
-          prograssBarBounds.Width -= progressedWidth;
+          progressBarBounds.X += progressedWidth;
+          progressBarBounds.Width -= progressedWidth;
 
-          e.Graphics.FillRectangle(SystemBrushes.Window, prograssBarBounds);
+          e.Graphics.FillRectangle(SystemBrushes.Window, progressBarBounds);
 
           using (var sf = new StringFormat()) {
             sf.Alignment = StringAlignment.Center;

@@ -56,33 +56,33 @@ namespace Selraren.Applications.ThbgmExtractor {
 
       public void Process(bool deleteInputIfSuccess, Action<string, string> action)
       {
-        var originalInputFilePath = InputFilePath;
-        var originalOutputFilePath = OutputFilePath;
-        var renamedFile = (InputFilePath != null && PathUtils.ContainsShellEscapeChar(originalInputFilePath)) || PathUtils.ContainsShellEscapeChar(originalOutputFilePath);
+        var escapedInputFilePath = InputFilePath;
+        var escapedOutputFilePath = OutputFilePath;
+        var renamedFile = (InputFilePath != null && PathUtils.ContainsShellEscapeChar(escapedInputFilePath)) || PathUtils.ContainsShellEscapeChar(escapedOutputFilePath);
 
         if (renamedFile) {
           if (InputFilePath == null)
-            originalOutputFilePath = PathUtils.ChangeFileName(originalOutputFilePath, Path.GetRandomFileName());
+            escapedOutputFilePath = PathUtils.ChangeFileName(escapedOutputFilePath, Path.GetRandomFileName());
           else {
-            originalInputFilePath = PathUtils.RenameUnique(originalInputFilePath);
-            originalOutputFilePath = Path.ChangeExtension(originalInputFilePath, Path.GetExtension(OutputFilePath));
+            escapedInputFilePath = PathUtils.RenameUnique(escapedInputFilePath);
+            escapedOutputFilePath = Path.ChangeExtension(escapedInputFilePath, Path.GetExtension(OutputFilePath));
           }
         }
 
-        if (File.Exists(originalOutputFilePath)) File.Delete(originalOutputFilePath);
-        action(originalInputFilePath, originalOutputFilePath);
-        if (renamedFile && File.Exists(originalOutputFilePath)) {
+        if (File.Exists(escapedOutputFilePath)) File.Delete(escapedOutputFilePath);
+        action(escapedInputFilePath, escapedOutputFilePath);
+        if (renamedFile && File.Exists(escapedOutputFilePath)) {
           if (File.Exists(OutputFilePath)) File.Delete(OutputFilePath);
-          File.Move(originalOutputFilePath, OutputFilePath);
+          File.Move(escapedOutputFilePath, OutputFilePath);
         }
 
         if (InputFilePath != null && deleteInputIfSuccess && File.Exists(OutputFilePath)) {
           if (renamedFile)
-            File.Delete(originalInputFilePath);
+            File.Delete(escapedInputFilePath);
           else
             File.Delete(InputFilePath);
         }
-        if (renamedFile && File.Exists(originalInputFilePath)) File.Move(originalInputFilePath, InputFilePath);
+        if (renamedFile && File.Exists(escapedInputFilePath)) File.Move(escapedInputFilePath, InputFilePath);
       }
     }
 
@@ -246,8 +246,8 @@ namespace Selraren.Applications.ThbgmExtractor {
                 var buf = new byte[bufSize];
                 long bytesRead = 0;
 
-                int th = 0;
-                int thc = pipedEncode ? 5 : 15;
+                int readsSinceReport = 0;
+                int readsPerReport = pipedEncode ? 5 : 15;
                 while (true) {
                   if (worker.CancellationPending) {
                     return;
@@ -270,7 +270,7 @@ namespace Selraren.Applications.ThbgmExtractor {
                         this.StatusText = ThbgmExtractor.GetText("Extractor_ExtractingTrailingSilence");
                         break;
                     }
-                    th = thc;
+                    readsSinceReport = readsPerReport;
                   }
 
                   var n = inputStream.Read(buf, 0, buf.Length);
@@ -278,10 +278,10 @@ namespace Selraren.Applications.ThbgmExtractor {
                   outputFile.Write(buf, 0, n);
 
                   bytesRead += n;
-                  if (thc <= th++) {
+                  if (readsPerReport <= readsSinceReport++) {
                     this.ProgressPercent = (double)bytesRead / inputStreamLength;
                     worker.ReportProgress(0, this);
-                    th = 0;
+                    readsSinceReport = 0;
                   }
                 }
 

@@ -93,7 +93,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
     }
 
-    TrackFormatInfo ITrackFormatProvider.FormatPrivider {
+    TrackFormatInfo ITrackFormatProvider.FormatProvider {
       get { return this.trackFormatInfo; }
     }
 
@@ -549,9 +549,9 @@ namespace Selraren.Applications.ThbgmExtractor {
       // settings.Item[0] is settings for track 1
       var tracks = new List<Track>();
 
-      for (var trackNumber = 0; trackNumber < config.product.Tracks.Count; trackNumber++) {
-        var trackInfo = config.product.Tracks[trackNumber];
-        var node = settings.SelectSingleNode(string.Format("/THxxBGMFadeoutSettings/Data/Item[{0}]", trackNumber + 1));
+      for (var trackIndex = 0; trackIndex < config.product.Tracks.Count; trackIndex++) {
+        var trackInfo = config.product.Tracks[trackIndex];
+        var node = settings.SelectSingleNode(string.Format("/THxxBGMFadeoutSettings/Data/Item[{0}]", trackIndex + 1));
         Track track;
 
         if (node == null) {

@@ -24,7 +24,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       config = baseConfig.Clone();
     }
 
-    private bool CheckAndAlertBmgSourceExistence(string bgmSourcePath)
+    private bool CheckAndAlertBgmSourceExistence(string bgmSourcePath)
     {
       if (File.Exists(bgmSourcePath))
         return true;
@@ -159,7 +159,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     public bool Configure(bool singleTrack)
     {
-      if (!CheckAndAlertBmgSourceExistence(config.BgmSourcePath))
+      if (!CheckAndAlertBgmSourceExistence(config.BgmSourcePath))
         return false;
       if (singleTrack)
         return ConfigureSingleTrack();
@@ -197,9 +197,9 @@ namespace Selraren.Applications.ThbgmExtractor {
       var tags = new TrackTag(track.TrackInfo, config);
       tags.OutputFileName = Path.GetFileName(perspectiveOutputFilePath);
 
-      var nvc = new Dictionary<Track, TrackTag>() { {track, tags} };
+      var tracksAndTags = new Dictionary<Track, TrackTag>() { {track, tags} };
 
-      config.SetTracksAndTags(nvc, true);
+      config.SetTracksAndTags(tracksAndTags, true);
 
       if (!CheckAndConfirmOverwriteFiles(ExtractBackgroundWorker.GetOutputFilePaths(config)))
         return false;

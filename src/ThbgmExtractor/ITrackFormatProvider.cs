@@ -2,7 +2,7 @@ using Selraren.Formats.Thbgm;
 
 namespace Selraren.Applications.ThbgmExtractor {
   public interface ITrackFormatProvider {
-    TrackFormatInfo FormatPrivider {
+    TrackFormatInfo FormatProvider {
       get;
     }
   }

@@ -31,12 +31,12 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
     }
 
-    public bool IsEdittingExtractionConfigDirty {
+    public bool IsEditingExtractionConfigDirty {
       get {
-        return isEdittingExtractionConfigDirty;
+        return isEditingExtractionConfigDirty;
       }
       set {
-        isEdittingExtractionConfigDirty = value;
+        isEditingExtractionConfigDirty = value;
         UpdateText();
       }
     }
@@ -50,9 +50,9 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     #region "fields and readonly props"
 
-    ExtractionConfig edittingExtractionConfig = new ExtractionConfig();
+    ExtractionConfig editingExtractionConfig = new ExtractionConfig();
 
-    bool isEdittingExtractionConfigDirty = false;
+    bool isEditingExtractionConfigDirty = false;
 
     string currentConfigFilePath = null; // null if not constant
 
@@ -61,13 +61,13 @@ namespace Selraren.Applications.ThbgmExtractor {
     #endregion
 
     #region "main menu items types"
-    class FadingCuverTypeStripMenuItem : ToolStripMenuItem {
+    class FadingCurveTypeStripMenuItem : ToolStripMenuItem {
       public FadingCurveType FadingCurveType {
         get;
         private set;
       }
 
-      public FadingCuverTypeStripMenuItem(FadingCurveType fadingCurveType, EventHandler onClick)
+      public FadingCurveTypeStripMenuItem(FadingCurveType fadingCurveType, EventHandler onClick)
         :base (Texts.GetText(fadingCurveType), null, onClick)
       {
         FadingCurveType = fadingCurveType;
@@ -146,12 +146,12 @@ namespace Selraren.Applications.ThbgmExtractor {
 
       #region "ProductSelector"
       productSelector.SelectedProductChanged += delegate {
-        edittingExtractionConfig.Product = productSelector.SelectedProduct;
-        trackListView.Product = edittingExtractionConfig.Product;
+        editingExtractionConfig.Product = productSelector.SelectedProduct;
+        trackListView.Product = editingExtractionConfig.Product;
       };
       productSelector.BgmSourcePathChanged += delegate {
-        edittingExtractionConfig.BgmSourcePath = productSelector.BgmSourcePath;
-        player.BgmSourcePath = edittingExtractionConfig.BgmSourcePath;
+        editingExtractionConfig.BgmSourcePath = productSelector.BgmSourcePath;
+        player.BgmSourcePath = editingExtractionConfig.BgmSourcePath;
       };
       #endregion
 
@@ -161,8 +161,8 @@ namespace Selraren.Applications.ThbgmExtractor {
       };
 
       trackListView.ProductChanged += delegate {
-        edittingExtractionConfig.Tracks = trackListView.Tracks;
-        trackTagListView.SetTrackTags(edittingExtractionConfig.TrackTags.Values);
+        editingExtractionConfig.Tracks = trackListView.Tracks;
+        trackTagListView.SetTrackTags(editingExtractionConfig.TrackTags.Values);
         toolStripMenuItemTrackList_ExtractTrack.Enabled = toolStripMenuItemExtract_ExtractTrack.Enabled = false;
         player.Track = null;
         UpdateText();
@@ -191,9 +191,9 @@ namespace Selraren.Applications.ThbgmExtractor {
           FadingCurveType.Asymmetric,
         }) {
         toolStripMenuItemEdit_FadingCurveType.DropDownItems.Add(
-          new FadingCuverTypeStripMenuItem(fadingCurveType, delegate (object sender, EventArgs e) {
+          new FadingCurveTypeStripMenuItem(fadingCurveType, delegate (object sender, EventArgs e) {
             if (trackListView.SelectedTrack != null)
-              trackListView.SelectedTrack.Effect.SetFadingCurve((sender as FadingCuverTypeStripMenuItem).FadingCurveType, true);
+              trackListView.SelectedTrack.Effect.SetFadingCurve((sender as FadingCurveTypeStripMenuItem).FadingCurveType, true);
           }));
       }
 
@@ -203,7 +203,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         if (trackListView.SelectedTrack != null)
           fadingCurveType = trackListView.SelectedTrack.Effect.FadingCurveType;
 
-        foreach (FadingCuverTypeStripMenuItem i in toolStripMenuItemEdit_FadingCurveType.DropDownItems) {
+        foreach (FadingCurveTypeStripMenuItem i in toolStripMenuItemEdit_FadingCurveType.DropDownItems) {
           i.Checked = (i.FadingCurveType == fadingCurveType.GetValueOrDefault() && fadingCurveType != null);
         }
       };
@@ -335,12 +335,12 @@ namespace Selraren.Applications.ThbgmExtractor {
       base.OnShown(e);
 
       if (doExtractOnShown) {
-        IsEdittingExtractionConfigDirty = true;
+        IsEditingExtractionConfigDirty = true;
 
-        ExtractWithEdittingConfig();
+        ExtractWithEditingConfig();
       }
       else {
-        ClearEdittingExtractionConfigDirtiness();
+        ClearEditingExtractionConfigDirtiness();
       }
     }
 
@@ -389,7 +389,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     void UpdateText(string extractionProgress)
     {
-      string dirty = (IsEdittingExtractionConfigDirty || edittingExtractionConfig.AreAnyTracksDirty) ? "*" : string.Empty;
+      string dirty = (IsEditingExtractionConfigDirty || editingExtractionConfig.AreAnyTracksDirty) ? "*" : string.Empty;
       string text = null;
 
       if (string.IsNullOrEmpty(extractionProgress)) {
@@ -440,14 +440,14 @@ namespace Selraren.Applications.ThbgmExtractor {
     void toolStripMenuItemEdit_EditTagsCollective_Click(object sender, EventArgs e)
     {
       Config.TrackFormatInfoDefaults.OpenConfigAppliedCollectiveTrackTagEditDialog((CollectiveTrackTagEditDialog dialog) => {
-        dialog.TrackFormatInfo = edittingExtractionConfig.TrackFormatInfo.Clone();
-        dialog.OutputFileName = edittingExtractionConfig.DefaultOutputFileName;
+        dialog.TrackFormatInfo = editingExtractionConfig.TrackFormatInfo.Clone();
+        dialog.OutputFileName = editingExtractionConfig.DefaultOutputFileName;
 
         if (trackListView.SelectedTrack == null) {
-          if (edittingExtractionConfig.Product == null)
+          if (editingExtractionConfig.Product == null)
             dialog.TrackForDefaults = null;
           else
-            dialog.TrackForDefaults = edittingExtractionConfig.Product.Tracks[0];
+            dialog.TrackForDefaults = editingExtractionConfig.Product.Tracks[0];
         }
         else {
           dialog.TrackForDefaults = trackListView.SelectedTrack.TrackInfo;
@@ -456,10 +456,10 @@ namespace Selraren.Applications.ThbgmExtractor {
         if (dialog.ShowDialog(this) != DialogResult.OK)
           return;
 
-        edittingExtractionConfig.TrackFormatInfo = dialog.TrackFormatInfo.Clone();
-        edittingExtractionConfig.DefaultOutputFileName = dialog.OutputFileName;
+        editingExtractionConfig.TrackFormatInfo = dialog.TrackFormatInfo.Clone();
+        editingExtractionConfig.DefaultOutputFileName = dialog.OutputFileName;
 
-        foreach (TrackTag tag in edittingExtractionConfig.TrackTags.Values) {
+        foreach (TrackTag tag in editingExtractionConfig.TrackTags.Values) {
           tag.OutputFileName = dialog.OutputFileName;
           tag.Album = dialog.Album;
           tag.Performers = dialog.Performers;
@@ -471,7 +471,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
         tabControlTracks.SelectedTab = tabPageTags;
 
-        IsEdittingExtractionConfigDirty = true;
+        IsEditingExtractionConfigDirty = true;
       });
     }
 
@@ -485,7 +485,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       if (!CheckAndConfirmSaveExtractionConfig(true, true)) // check/save and cancel current extration
         return;
 
-      ClearEdittingExtractionConfigDirtiness(); // discard current extraction cofig
+      ClearEditingExtractionConfigDirtiness(); // discard current extraction cofig
 
       ThbgmExtractor.ReloadProductInfoes(); // reloading products
 
@@ -541,7 +541,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     void toolStripMenuItemFile_Open_BmgSource_Click(object sender, EventArgs e)
     {
-      productSelector.ShowChangeBmgSourcePathDialog();
+      productSelector.ShowChangeBgmSourcePathDialog();
     }
 
     void toolStripMenuItemFile_Open_ExtractionConfig_Click(object sender, EventArgs e)
@@ -598,7 +598,7 @@ namespace Selraren.Applications.ThbgmExtractor {
     /// <summary>
     /// Check whether current ExtractionConfig is modified.
     /// </summary>
-    /// <returns>If editting ExtractionConfig isn't dirty, or current ExtractionConfig has saved successfully, then return true. Otherwise return false.</returns>
+    /// <returns>If editing ExtractionConfig isn't dirty, or current ExtractionConfig has saved successfully, then return true. Otherwise return false.</returns>
     bool CheckAndConfirmSaveExtractionConfig(bool checkAllConfig, bool checkExtracting)
     {
       if (!initialized)
@@ -614,7 +614,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         return false;
       }
 
-      if (!edittingExtractionConfig.AreAnyTracksDirty && !(checkAllConfig && IsEdittingExtractionConfigDirty)) // when all of track effects (and config) is not modified...
+      if (!editingExtractionConfig.AreAnyTracksDirty && !(checkAllConfig && IsEditingExtractionConfigDirty)) // when all of track effects (and config) is not modified...
         return true;
 
       switch (MessageBox.Show(this,
@@ -643,7 +643,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         if (persistent)
           CurrentConfigFilePath = path;
 
-        IsEdittingExtractionConfigDirty = false;
+        IsEditingExtractionConfigDirty = false;
 
         if (persistent)
           Config.RecentFiles.AddExtractionConfigFile(path);
@@ -712,8 +712,8 @@ namespace Selraren.Applications.ThbgmExtractor {
           UpdateText();
         };
       #endregion
-      edittingExtractionConfig.PropertyChanging -= extractionConfigChangingHandler; // detach event handlers when setting from config
-      edittingExtractionConfig.PropertyChanged -= extractionConfigChangedHandler;
+      editingExtractionConfig.PropertyChanging -= extractionConfigChangingHandler; // detach event handlers when setting from config
+      editingExtractionConfig.PropertyChanged -= extractionConfigChangedHandler;
 
       productSelector.SelectedProduct = newExtractionConfig.Product;
       productSelector.BgmSourcePath = newExtractionConfig.BgmSourcePath;
@@ -728,16 +728,16 @@ namespace Selraren.Applications.ThbgmExtractor {
 
       trackTagListView.SetTrackTags(newExtractionConfig.TrackTags.Values);
 
-      edittingExtractionConfig = newExtractionConfig;
-      edittingExtractionConfig.PropertyChanging += extractionConfigChangingHandler;
-      edittingExtractionConfig.PropertyChanged += extractionConfigChangedHandler;
+      editingExtractionConfig = newExtractionConfig;
+      editingExtractionConfig.PropertyChanging += extractionConfigChangingHandler;
+      editingExtractionConfig.PropertyChanged += extractionConfigChangedHandler;
     }
 
-    void ClearEdittingExtractionConfigDirtiness()
+    void ClearEditingExtractionConfigDirtiness()
     {
-      edittingExtractionConfig.ClearTracks();
+      editingExtractionConfig.ClearTracks();
 
-      IsEdittingExtractionConfigDirty = false;
+      IsEditingExtractionConfigDirty = false;
     }
 
     DialogResult SaveExtractionConfig()
@@ -745,9 +745,9 @@ namespace Selraren.Applications.ThbgmExtractor {
       if (string.IsNullOrEmpty(CurrentConfigFilePath))
         return SaveExtractionConfigAs();
 
-      edittingExtractionConfig.Save(CurrentConfigFilePath);
+      editingExtractionConfig.Save(CurrentConfigFilePath);
 
-      ClearEdittingExtractionConfigDirtiness();
+      ClearEditingExtractionConfigDirtiness();
 
       return DialogResult.OK;
     }
@@ -770,11 +770,11 @@ namespace Selraren.Applications.ThbgmExtractor {
 
         if (result == DialogResult.OK) {
           CurrentConfigFilePath = dialog.FileName;
-          edittingExtractionConfig.Save(dialog.FileName);
+          editingExtractionConfig.Save(dialog.FileName);
 
           Config.RecentFiles.AddExtractionConfigFile(dialog.FileName);
 
-          ClearEdittingExtractionConfigDirtiness();
+          ClearEditingExtractionConfigDirtiness();
         }
 
         return result;
@@ -845,9 +845,9 @@ namespace Selraren.Applications.ThbgmExtractor {
     {
       var guidEmpty = Guid.Empty;
 
-      if (guidEmpty.Equals(edittingExtractionConfig.Product.THxxBGMProductGuid)) {
+      if (guidEmpty.Equals(editingExtractionConfig.Product.THxxBGMProductGuid)) {
         MessageBox.Show(this,
-                        ThbgmExtractor.GetText("MessageBox_ExportTHxxBGMFadeoutSettings_THxxBGMUnsupportedProduct", edittingExtractionConfig.Product.Title),
+                        ThbgmExtractor.GetText("MessageBox_ExportTHxxBGMFadeoutSettings_THxxBGMUnsupportedProduct", editingExtractionConfig.Product.Title),
                         Application.ProductName,
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
@@ -860,7 +860,7 @@ namespace Selraren.Applications.ThbgmExtractor {
           new string[] {Texts.GetText("AllFiles"), "*.*"}});
         dialog.FilterIndex = 0;
         dialog.FileName = Path.Combine(Environment.CurrentDirectory,
-                                       string.Format("{0}{1}", edittingExtractionConfig.Product.THxxBGMProductGuid.ToString("D").ToUpperInvariant(), ExtractionConfig.THxxBGMFadeoutSettingsFileExtension));
+                                       string.Format("{0}{1}", editingExtractionConfig.Product.THxxBGMProductGuid.ToString("D").ToUpperInvariant(), ExtractionConfig.THxxBGMFadeoutSettingsFileExtension));
         dialog.InitialDirectory = Environment.CurrentDirectory;
         dialog.RestoreDirectory = true;
 
@@ -868,7 +868,7 @@ namespace Selraren.Applications.ThbgmExtractor {
           return;
 
         try {
-          edittingExtractionConfig.SaveAsTHxxBGMFadeoutSettings(dialog.FileName);
+          editingExtractionConfig.SaveAsTHxxBGMFadeoutSettings(dialog.FileName);
 
           MessageBox.Show(this,
                           ThbgmExtractor.GetText("MessageBox_ExportTHxxBGMFadeoutSettings_ExportDone", dialog.FileName),
@@ -1042,19 +1042,19 @@ namespace Selraren.Applications.ThbgmExtractor {
       if (track == null)
         return;
 
-      var config = edittingExtractionConfig.Clone();
+      var config = editingExtractionConfig.Clone();
       config.Tracks = Array.AsReadOnly(new Track[] {track});
       ConfigureAndExtract(config, true);
     }
 
     void toolStripMenuItemExtract_Extract_Click(object sender, EventArgs e)
     {
-      ExtractWithEdittingConfig();
+      ExtractWithEditingConfig();
     }
 
-    void ExtractWithEdittingConfig()
+    void ExtractWithEditingConfig()
     {
-      ConfigureAndExtract(edittingExtractionConfig, false);
+      ConfigureAndExtract(editingExtractionConfig, false);
     }
 
     internal void FocusBgmSourcePath()
@@ -1096,38 +1096,38 @@ namespace Selraren.Applications.ThbgmExtractor {
 
           switch (e.PropertyName) {
             case "OutputDirectory":
-              edittingExtractionConfig.OutputDirectory = changedConfig.OutputDirectory;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.OutputDirectory = changedConfig.OutputDirectory;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "EncoderConfig":
-              edittingExtractionConfig.EncoderConfig = changedConfig.EncoderConfig;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.EncoderConfig = changedConfig.EncoderConfig;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "SaveSourceAfterEncode":
-              edittingExtractionConfig.SaveSourceAfterEncode = changedConfig.SaveSourceAfterEncode;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.SaveSourceAfterEncode = changedConfig.SaveSourceAfterEncode;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "EnableTagging":
-              edittingExtractionConfig.EnableTagging = changedConfig.EnableTagging;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.EnableTagging = changedConfig.EnableTagging;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "TagFormat":
-              edittingExtractionConfig.TagFormat = changedConfig.TagFormat;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.TagFormat = changedConfig.TagFormat;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "PlaylistFormat":
-              edittingExtractionConfig.PlaylistFormat = changedConfig.PlaylistFormat;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.PlaylistFormat = changedConfig.PlaylistFormat;
+              IsEditingExtractionConfigDirty = true;
               break;
 
             case "PlaylistPath":
-              edittingExtractionConfig.PlaylistPath = changedConfig.PlaylistPath;
-              IsEdittingExtractionConfigDirty = true;
+              editingExtractionConfig.PlaylistPath = changedConfig.PlaylistPath;
+              IsEditingExtractionConfigDirty = true;
               break;
           }
         };

@@ -46,7 +46,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         return PathUtils.ReplaceInvalidFileNameCharsWithBlanks(
           String.IsNullOrEmpty(outputFileName)
             ? TrackInfo.Title
-            : TrackInfo.ToString(outputFileName, trackFormatProvider.FormatPrivider)
+            : TrackInfo.ToString(outputFileName, trackFormatProvider.FormatProvider)
         );
       }
     }

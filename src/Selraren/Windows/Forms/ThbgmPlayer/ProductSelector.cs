@@ -66,7 +66,7 @@ namespace Selraren.Windows.Forms.ThbgmPlayer {
       buttonChangeBgmSourcePath.Text = Texts.GetText("ProductSelector_Browse");
       buttonChangeBgmSourcePath.AutoSize = true;
       buttonChangeBgmSourcePath.AutoSizeMode = AutoSizeMode.GrowAndShrink;
-      buttonChangeBgmSourcePath.Click += delegate { ShowChangeBmgSourcePathDialog(); };
+      buttonChangeBgmSourcePath.Click += delegate { ShowChangeBgmSourcePathDialog(); };
 
       table.Controls.Add(dropDownListProduct, 0, 0);
       table.Controls.Add(textBoxBgmSourcePath, 1, 0);
@@ -109,7 +109,7 @@ namespace Selraren.Windows.Forms.ThbgmPlayer {
       BgmSourcePath = path;
     }
 
-    public void ShowChangeBmgSourcePathDialog()
+    public void ShowChangeBgmSourcePathDialog()
     {
       using (var dialog = new OpenFileDialog()) {
         var filters = new List<string[]>();
