@@ -6,7 +6,7 @@ using Selraren.Windows.Forms.ThbgmPlayer;
 
 namespace Selraren.Applications.ThbgmExtractor {
   public class ExtendedTrackListViewItem : TrackListViewItem {
-    internal new ExtractBackgroundWorker.IExtractTrackProgress ExtractProgress {
+    internal ExtractBackgroundWorker.IExtractTrackProgress ExtractProgress {
       get;
       set;
     }

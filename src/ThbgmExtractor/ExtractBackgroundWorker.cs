@@ -279,7 +279,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
                   bytesRead += n;
                   if (readsPerReport <= readsSinceReport++) {
-                    this.ProgressPercent = (double)bytesRead / inputStreamLength;
+                    this.ProgressPercent = bytesRead / inputStreamLength;
                     worker.ReportProgress(0, this);
                     readsSinceReport = 0;
                   }

@@ -595,9 +595,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     public void SaveAsTHxxBGMFadeoutSettings(string file)
     {
-      var productGuid = Guid.Empty;
-
-      if (productGuid.Equals(product.THxxBGMProductGuid))
+      if (product.THxxBGMProductGuid == Guid.Empty)
         throw new InvalidOperationException(string.Format("THxxBMG does not support product '{0}'", product.Title));
 
       var settings = new XmlDocument();
@@ -636,14 +634,12 @@ namespace Selraren.Applications.ThbgmExtractor {
 
         var timesToRepeat            = track.TrackInfo.CalculateRepeatedTimes(track.Effect.TotalLength);
         var fadingLengthInFormatUnit = track.TrackInfo.StreamFormat.ToAlignedByteCount(track.Effect.FadingLength);
-        var repeatedTimes            = track.TrackInfo.CalculateRepeatedTimes(track.Effect.TotalLength);
 
         if (timesToRepeat == 0) {
           timesToRepeat++;
-          repeatedTimes++;
         }
 
-        var totalLengthAdjust          = track.Effect.TotalLength - track.TrackInfo.CalculateRepeatPosition(repeatedTimes);
+        var totalLengthAdjust          = track.Effect.TotalLength - track.TrackInfo.CalculateRepeatPosition(timesToRepeat);
         var totalLengthAdjustInFormatUnit = track.TrackInfo.StreamFormat.ToAlignedByteCount(totalLengthAdjust);
 
         var item = dataSettings.AppendChild(settings.CreateElement("Item"));

@@ -230,7 +230,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       if (!CheckAndConfirmCreateDirectory(config.OutputDirectory))
         return false;
 
-      if ((object)config.PlaylistFormat != null) {
+      if (config.PlaylistFormat != null) {
         // playlist file path
         string playlistPath = config.PlaylistPath;
         if (string.IsNullOrEmpty(playlistPath)) {

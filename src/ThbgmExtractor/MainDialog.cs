@@ -843,9 +843,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     void ExportTHxxBGMFadeoutSettings()
     {
-      var guidEmpty = Guid.Empty;
-
-      if (guidEmpty.Equals(editingExtractionConfig.Product.THxxBGMProductGuid)) {
+      if (editingExtractionConfig.Product.THxxBGMProductGuid == Guid.Empty) {
         MessageBox.Show(this,
                         ThbgmExtractor.GetText("MessageBox_ExportTHxxBGMFadeoutSettings_THxxBGMUnsupportedProduct", editingExtractionConfig.Product.Title),
                         Application.ProductName,
@@ -892,10 +890,10 @@ namespace Selraren.Applications.ThbgmExtractor {
     {
       using (var dialog = new OpenFileDialog()) {
         dialog.Filter = FileDialogFilter.CreateFilterString(new string[][] {
-          new string[] {ThbgmExtractor.GetText("ThplayApplicationConfigFile"), "thplay.ini"},
+          new string[] {ThbgmExtractor.GetText("ThplayApplicationConfigFile"), Thplay.ApplicationConfigFileName},
           new string[] {Texts.GetText("AllFiles"), "*.*"}});
         dialog.FilterIndex = 0;
-        dialog.FileName = "thplay.ini";
+        dialog.FileName = Thplay.ApplicationConfigFileName;
         dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         dialog.RestoreDirectory = true;
 
@@ -962,10 +960,10 @@ namespace Selraren.Applications.ThbgmExtractor {
     {
       using (var dialog = new OpenFileDialog()) {
         dialog.Filter = FileDialogFilter.CreateFilterString(new string[][] {
-          new string[] {ThbgmExtractor.GetText("THxxBGMSettingsFile"), "setting.xml"},
+          new string[] {ThbgmExtractor.GetText("THxxBGMSettingsFile"), THxxBGM.THxxBGMSettingsFileName},
           new string[] {Texts.GetText("AllFiles"), "*.*"}});
         dialog.FilterIndex = 0;
-        dialog.FileName = "setting.xml";
+        dialog.FileName = THxxBGM.THxxBGMSettingsFileName;
         dialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         dialog.RestoreDirectory = true;
 
@@ -1338,12 +1336,8 @@ namespace Selraren.Applications.ThbgmExtractor {
     void player_PrevButtonClick(object sender, EventArgs e)
     {
       if (player.IsPlaying && player.Position > playerCueingThreshold) { // if playing and playback time has past the cueing threshold, then restart track
-        var isPlaying = player.IsPlaying;
-
         player.Stop();
-
-        if (isPlaying)
-          player.Play();
+        player.Play();
       }
       else { // cue to prev track
         PlayNextTrack(player.IsPlaying, false);

@@ -60,12 +60,10 @@ namespace Selraren.Applications.ThbgmExtractor {
       ReloadEncoderConfig();
       Config.Load(searchDirectory);
 
-      MainDialog dialog;
-
       Application.EnableVisualStyles();
       Application.DoEvents();
 
-      using (dialog = new MainDialog()) {
+      using (var dialog = new MainDialog()) {
         if (0 < args.Length) {
           if (PathUtils.AreExtensionEqual(args[0], ExtractionConfig.FileExtension)) {
             dialog.LoadExtractionConfig(args[0], true);
@@ -95,7 +93,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     internal static void ReloadProductInfoes()
     {
-      // production infoの再読込
+      // product infoの再読込
       lock (ProductInfo.EmbeddedProducts) {
         var list = new Dictionary<ProductInfo, DateTime>();
 

@@ -37,12 +37,11 @@ namespace Selraren.IO {
 
       if (0 < alignment) {
         // JUNK チャンクのヘッダが入る位置まで
-        var padded = (headerLength + ChunkHeaderLength + alignment - 1) / alignment * alignment;
-        headerLength = padded;
+        headerLength = (headerLength + ChunkHeaderLength + alignment - 1) / alignment * alignment;
       }
 
       var dataLength = stream.Length;
-      var riffLength = headerLength - 8 + dataLength + (dataLength & 1) + trailingChunkLength;
+      var riffLength = headerLength - ChunkHeaderLength + dataLength + (dataLength & 1) + trailingChunkLength;
 
       if (uint.MaxValue < riffLength)
         throw new NotSupportedException("too long for a RIFF file");

@@ -4,7 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 
 namespace Selraren.Windows.Forms.ThbgmPlayer {
-  // plays a track's effect applied stream (through the SoundOutput of stubs/)
+  // plays a track's effect applied stream through a SoundOutput
   public class Player : UserControl {
     readonly Button buttonPrev = new Button();
     readonly Button buttonPlay = new Button();
@@ -217,7 +217,7 @@ namespace Selraren.Windows.Forms.ThbgmPlayer {
 
       try {
         var bps = stream.Format.BytesPerSecond;
-        var start = Math.Min(stream.Length, (long)(startPosition.TotalSeconds * bps) / 4 * 4);
+        var start = Math.Min(stream.Length, (long)(startPosition.TotalSeconds * bps) / stream.Format.BlockAlign * stream.Format.BlockAlign);
 
         Skip(stream, start);
 

@@ -8,7 +8,7 @@ using Selraren.Formats.Thbgm;
 
 namespace Selraren.Windows.Forms.ThbgmPlayer {
   public class TrackListView<T> : EditableListView, ITrackListView where T : TrackListViewItem, new() {
-    static readonly ReadOnlyCollection<Track> noTracks = new ReadOnlyCollection<Track>(new Track[0]);
+    static readonly ReadOnlyCollection<Track> noTracks = new ReadOnlyCollection<Track>(EmptyArray<Track>.Instance);
 
     ProductInfo product;
     ReadOnlyCollection<Track> tracks = noTracks;
@@ -24,7 +24,7 @@ namespace Selraren.Windows.Forms.ThbgmPlayer {
         if (product == value)
           return;
 
-        var newTracks = (value == null) ? new Track[0] : value.Tracks.Select(trackInfo => new Track(trackInfo)).ToArray();
+        var newTracks = (value == null) ? EmptyArray<Track>.Instance : value.Tracks.Select(trackInfo => new Track(trackInfo)).ToArray();
 
         SetProductAndTracks(value, newTracks);
       }
