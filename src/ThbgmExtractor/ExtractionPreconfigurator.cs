@@ -180,22 +180,22 @@ namespace Selraren.Applications.ThbgmExtractor {
         outputDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
       }
 
-      string perspectiveOutputFilePath = Path.Combine(
+      string prospectiveOutputFilePath = Path.Combine(
         outputDirectory,
         Selraren.IO.PathUtils.ReplaceInvalidFileNameCharsWithBlanks(track.TrackInfo.ToString(config.DefaultOutputFileName, config.TrackFormatInfo))
       );
-      perspectiveOutputFilePath += encoderConfig.OutputExtension;
+      prospectiveOutputFilePath += encoderConfig.OutputExtension;
 
-      perspectiveOutputFilePath = SelectOutputFile(perspectiveOutputFilePath, ref encoderConfig);
+      prospectiveOutputFilePath = SelectOutputFile(prospectiveOutputFilePath, ref encoderConfig);
 
-      if (perspectiveOutputFilePath == null)
+      if (prospectiveOutputFilePath == null)
         return false;
 
-      config.OutputDirectory = Path.GetDirectoryName(perspectiveOutputFilePath);
+      config.OutputDirectory = Path.GetDirectoryName(prospectiveOutputFilePath);
       config.EncoderConfig = encoderConfig;
 
       var tags = new TrackTag(track.TrackInfo, config);
-      tags.OutputFileName = Path.GetFileName(perspectiveOutputFilePath);
+      tags.OutputFileName = Path.GetFileName(prospectiveOutputFilePath);
 
       var tracksAndTags = new Dictionary<Track, TrackTag>() { {track, tags} };
 
