@@ -143,7 +143,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
       using (var process = Process.Start(pStart)) {
         try {
-          string executableFullPath = process.StandardOutput.ReadToEnd().Trim();
+          string executableFullPath = process.StandardOutput.ReadToEnd().Split('\r', '\n')[0].Trim(); // the first found
 
           if (!process.WaitForExit(1000))
             process.Kill();

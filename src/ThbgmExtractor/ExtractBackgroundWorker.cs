@@ -31,7 +31,7 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     public static IEnumerable<string> GetOutputFilePaths(ExtractionConfig config)
     {
-      var isTaskPipedEncode = config.EncoderConfig != null && !config.EncoderConfig.UseStandardInputAsOutput;
+      var isTaskPipedEncode = !(config.EncoderConfig ?? EncoderConfig.Empty).UseStandardInputAsOutput;
       var isEncodingAvailable = !EncoderConfig.IsNullOrEmpty(config.EncoderConfig);
 
       foreach (var track in config.Tracks) {
@@ -418,7 +418,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         workerExtract.RunWorkerCompleted += (sender, completedArgs) => {
           if (completedArgs.Error != null) {
             Trace.ErrorWriteLine("An exception occurred while extracting: {0}", completedArgs.Error);
-            extractProgress.FailedCount++;
+            lock (extractProgress) extractProgress.FailedCount++; // the three workers complete on pool threads
           }
           else if (completedArgs.Cancelled) {
           }
@@ -442,7 +442,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         workerEncode.RunWorkerCompleted += (sender, completedArgs) => {
           if (completedArgs.Error != null) {
             Trace.ErrorWriteLine("An exception occurred while encoding: {0}", completedArgs.Error);
-            extractProgress.FailedCount++;
+            lock (extractProgress) extractProgress.FailedCount++;
           }
           else if (completedArgs.Cancelled) {
           }
@@ -466,7 +466,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         workerSetTag.RunWorkerCompleted += (sender, completedArgs) => {
           if (completedArgs.Error != null) {
             Trace.ErrorWriteLine("An exception occurred while tagging: {0}", completedArgs.Error);
-            extractProgress.FailedCount++;
+            lock (extractProgress) extractProgress.FailedCount++;
           }
           else if (completedArgs.Cancelled) {
           }

@@ -628,6 +628,7 @@ namespace Selraren.Applications.ThbgmExtractor {
           // 3: Exp
           // 4: Lin
           case FadingCurveType.Linear: fadeType = 2; break;
+          case FadingCurveType.Exponential: fadeType = track.Effect.FadingCurveCoefficient == 10 ? 3 : 1; break;
           case FadingCurveType.Symmetric: fadeType = 4; break;
           default: fadeType = 1; break;
         }

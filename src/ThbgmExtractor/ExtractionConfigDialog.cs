@@ -338,10 +338,8 @@ namespace Selraren.Applications.ThbgmExtractor {
 
     private string GetDefaultPlaylistPath(PlaylistFormat playlistFormat)
     {
-      return Path.ChangeExtension(
-               Path.Combine(textBoxOutputPath.Text,
-                            config.Product.GetUnifiedTitle(config.TrackFormatInfo.TitleUnificationOptions)),
-               playlistFormat.DefaultExtension);
+      return Path.Combine(textBoxOutputPath.Text,
+                          PathUtils.ReplaceInvalidFileNameCharsWithBlanks(config.Product.GetUnifiedTitle(config.TrackFormatInfo.TitleUnificationOptions)) + playlistFormat.DefaultExtension);
     }
 
     private void SelectPlaylistPath()

@@ -236,7 +236,7 @@ namespace Selraren.Applications.ThbgmExtractor {
         if (string.IsNullOrEmpty(playlistPath)) {
           playlistPath = Path.Combine(
             config.OutputDirectory,
-            config.Product.GetUnifiedTitle(config.TrackFormatInfo.TitleUnificationOptions)
+            Selraren.IO.PathUtils.ReplaceInvalidFileNameCharsWithBlanks(config.Product.GetUnifiedTitle(config.TrackFormatInfo.TitleUnificationOptions)) + config.PlaylistFormat.DefaultExtension
           );
         }
         playlistPath = Path.ChangeExtension(playlistPath, config.PlaylistFormat.DefaultExtension);

@@ -148,6 +148,9 @@ namespace Selraren.Applications.ThbgmExtractor {
         }
 
         progress.ExtractedTrackCount++;
+
+        if (!encoding)
+          progress.CompletedTrackCount++; // no encoding thread counts it
       }
 
       lock (((ICollection)encodingTrackQueue).SyncRoot) {
@@ -427,11 +430,17 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
       catch (Win32Exception ex) {
         Console.Error.WriteLine(ex);
+        throw; // not encoded
       }
       catch (ThreadAbortException) {
         // kill encoder if still active
         if (encoderProcess != null && !encoderProcess.HasExited)
           encoderProcess.Kill();
+      }
+      finally {
+        // rename the source back, if encoding did not finish
+        if (containsInvalidParamChar && System.IO.File.Exists(encFromPath))
+          System.IO.File.Move(encFromPath, fromPath);
       }
     }
 

@@ -632,11 +632,11 @@ namespace Selraren.Applications.ThbgmExtractor {
       }
     }
 
-    public void LoadExtractionConfig(string path, bool persistent)
+    public bool LoadExtractionConfig(string path, bool persistent)
     {
       try {
         if (!CheckAndConfirmSaveExtractionConfig(true, true))
-          return;
+          return false;
 
         SetExtractionConfig(ExtractionConfig.LoadFrom(path), true);
 
@@ -647,6 +647,8 @@ namespace Selraren.Applications.ThbgmExtractor {
 
         if (persistent)
           Config.RecentFiles.AddExtractionConfigFile(path);
+
+        return true;
       }
       catch (InvalidDataException e) {
         MessageBox.Show(this,
@@ -663,6 +665,8 @@ namespace Selraren.Applications.ThbgmExtractor {
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Error);
       }
+
+      return false;
     }
 
     void SetExtractionConfig(ExtractionConfig newExtractionConfig, bool setTracks)
@@ -936,7 +940,8 @@ namespace Selraren.Applications.ThbgmExtractor {
           return;
 
         try {
-          LoadExtractionConfig(dialog.FileName, false);
+          if (!LoadExtractionConfig(dialog.FileName, false))
+            return; // the error is shown, or the user cancelled
 
           MessageBox.Show(this,
                           ThbgmExtractor.GetText("MessageBox_ImportTHxxBGMFadeoutSettings_ImportDone", dialog.FileName),

@@ -17,7 +17,7 @@ namespace Selraren.Applications.ThbgmExtractor {
       var entries = trackAndPaths.Select(pair => {
                                            Uri entryUrl;
 
-                                           if (Path.GetDirectoryName(pair.Value).StartsWith(playlistBaseDirectory)) {
+                                           if ((Path.GetDirectoryName(pair.Value) + Path.DirectorySeparatorChar).StartsWith(playlistBaseDirectory + Path.DirectorySeparatorChar)) {
                                              entryUrl = new Uri("." + pair.Value.Replace(playlistBaseDirectory, string.Empty), 
                                                                 UriKind.Relative);
                                            }

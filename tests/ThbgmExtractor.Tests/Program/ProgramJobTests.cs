@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -48,11 +49,12 @@ namespace ThbgmExtractor.Tests {
       get { return Program.Products.Single(p => p.Prefix == "tx"); }
     }
 
-    ExtractionConfig NewConfig()
+    ExtractionConfig NewConfig(ProductInfo product = null)
     {
-      var config = new ExtractionConfig() { Product = Product, BgmSourcePath = bgm, OutputDirectory = dir.PathOf("out") };
+      product = product ?? Product;
+      var config = new ExtractionConfig() { Product = product, BgmSourcePath = bgm, OutputDirectory = dir.PathOf("out") };
 
-      config.Tracks = Product.Tracks.Select(t => new Track(t)).ToList().AsReadOnly();
+      config.Tracks = product.Tracks.Select(t => new Track(t)).ToList().AsReadOnly();
       config.Tracks[1].Checked = false;
 
       return config;
@@ -108,6 +110,8 @@ namespace ThbgmExtractor.Tests {
       Assert.Equal(1000, BitConverter.ToInt16(wav, 0x800));
       Assert.Contains("INAM", Encoding.ASCII.GetString(wav, 0x800 + (int)length, wav.Length - 0x800 - (int)length));
       Assert.False(File.Exists(OutputOf("2. Two.wav")));
+      config.EncoderConfig = null; // 上書き確認に出す出力ファイル
+      Assert.Equal(new[] { OutputOf("1. One.wav") }, ExtractBackgroundWorker.GetOutputFilePaths(config));
     }
 
     [Fact]
@@ -156,6 +160,19 @@ namespace ThbgmExtractor.Tests {
       var playlist = File.ReadAllText(baseConfig.PlaylistPath);
       Assert.Contains("1. One.wav", playlist);
       Assert.Contains("2. Two.wav", playlist);
+
+      // 名前が出力フォルダの頭と同じフォルダのプレイリストは絶対パスで指す
+      Directory.CreateDirectory(dir.PathOf("ou"));
+      TrackPlaylist.Save(dir.PathOf(Path.Combine("ou", "list.m3u")), new Dictionary<Track, string>() { {baseConfig.Tracks[0], OutputOf("1. One.wav")} }, baseConfig.PlaylistFormat);
+      Assert.Contains(OutputOf("1. One.wav"), File.ReadAllText(dir.PathOf(Path.Combine("ou", "list.m3u"))));
+
+      // 既定のプレイリスト名は作品名 (ファイル名に使えない文字は空白、. はそのまま)
+      File.WriteAllText(dir.PathOf("titles_ty.txt"), File.ReadAllText(dir.PathOf("titles_tx.txt")).Replace("@tx,Test Product", "@ty,Test 1.5/Product"));
+      baseConfig = NewConfig(ProductInfo.LoadFrom(dir.PathOf("titles_ty.txt")));
+      baseConfig.PlaylistFormat = PlaylistFormat.Formats.First(f => f.Format != null);
+      Extract(baseConfig);
+
+      Assert.True(File.Exists(OutputOf("Test 1.5 Product" + baseConfig.PlaylistFormat.DefaultExtension)));
     }
 
     [Fact]
@@ -192,6 +209,7 @@ namespace ThbgmExtractor.Tests {
       var config = NewConfig();
       config.Tracks[0].Effect.SetTimesToRepeat(config.Tracks[0].TrackInfo, 3);
       config.Tracks[1].Effect.SetFadingCurve(FadingCurveType.Linear, true);
+      config.Tracks[0].Effect.SetFadingCurve(FadingCurveType.Exponential, 10, true);
       File.WriteAllText(dir.PathOf("x.fsx"), new string('x', 100000)); // より長い古いファイルを上書きする
       config.SaveAsTHxxBGMFadeoutSettings(dir.PathOf("x.fsx"));
 
@@ -203,6 +221,7 @@ namespace ThbgmExtractor.Tests {
         Assert.Equal(config.Tracks[i].Effect.FadingLength.TotalMilliseconds, loaded.Tracks[i].Effect.FadingLength.TotalMilliseconds, 1);
       }
       Assert.Equal(FadingCurveType.Linear, loaded.Tracks[1].Effect.FadingCurveType);
+      Assert.Equal(10, loaded.Tracks[0].Effect.FadingCurveCoefficient);
       loaded.Clone().Save(dir.PathOf("loaded.ini")); // 読み込んだ設定にもタグがある
     }
 

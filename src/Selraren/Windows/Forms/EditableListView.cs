@@ -84,6 +84,7 @@ namespace Selraren.Windows.Forms {
       var hadFocus = control.ContainsFocus;
 
       Controls.Remove(control);
+      control.Dispose(); // each edit makes its own control
 
       if (hadFocus)
         Focus();

@@ -276,23 +276,23 @@ namespace Selraren.Windows.Forms.ThbgmPlayer {
     // on the output's thread
     void Output_Finished(object sender, EventArgs e)
     {
-      lock (sync) {
+      lock (sync) { // a Stop or Play on the UI thread comes before or after the restart
         if (sender != output)
           return;
 
         output = null;
-      }
 
-      ((SoundOutput)sender).Dispose();
-      startPosition = TimeSpan.Zero;
+        ((SoundOutput)sender).Dispose();
+        startPosition = TimeSpan.Zero;
 
-      if (repeat && track != null) {
-        try {
-          StartOutput();
-          return;
-        }
-        catch (Exception ex) { // e.g. the BGM source has gone: stop as at the end
-          Console.Error.WriteLine(ex);
+        if (repeat && track != null) {
+          try {
+            StartOutput();
+            return;
+          }
+          catch (Exception ex) { // e.g. the BGM source has gone: stop as at the end
+            Console.Error.WriteLine(ex);
+          }
         }
       }
 
